@@ -1,0 +1,341 @@
+using System.Windows;
+using System.Windows.Input;
+using System.Xml.Linq;
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using Microsoft.Win32;
+using XSMPsettupdater.Helpers;
+
+namespace XSMPsettupdater
+{
+    /// <summary>
+    /// Interaction logic for MainWindow.xaml
+    /// </summary>
+    public partial class MainWindow : Window
+    {
+        private List<XElement> _LibList = new List<XElement>();
+
+        public MainWindow()
+        {
+            InitializeComponent();
+            // These bindings route the system window commands to this window; they are removed
+            // again on Closing.
+            CommandBindings.Add(new CommandBinding(SystemCommands.CloseWindowCommand, OnCloseWindow));
+            CommandBindings.Add(new CommandBinding(SystemCommands.MaximizeWindowCommand, OnMaximizeWindow, OnCanResizeWindow));
+            CommandBindings.Add(new CommandBinding(SystemCommands.MinimizeWindowCommand, OnMinimizeWindow, OnCanMinimizeWindow));
+            CommandBindings.Add(new CommandBinding(SystemCommands.RestoreWindowCommand, OnRestoreWindow, OnCanResizeWindow));
+        }
+
+        #region Common
+
+        private void OnCanResizeWindow(object sender, CanExecuteRoutedEventArgs e)
+        {
+            // The window uses CanMinimize, so maximize and restore stay disabled while minimize
+            // remains available.
+            e.CanExecute = ResizeMode == ResizeMode.CanResize || ResizeMode == ResizeMode.CanResizeWithGrip;
+        }
+
+        private void OnCanMinimizeWindow(object sender, CanExecuteRoutedEventArgs e)
+        {
+            e.CanExecute = ResizeMode != ResizeMode.NoResize;
+        }
+
+        private void OnCloseWindow(object target, ExecutedRoutedEventArgs e)
+        {
+            SystemCommands.CloseWindow(this);
+        }
+
+        private void OnMaximizeWindow(object target, ExecutedRoutedEventArgs e)
+        {
+            SystemCommands.MaximizeWindow(this);
+        }
+
+        private void OnMinimizeWindow(object target, ExecutedRoutedEventArgs e)
+        {
+            SystemCommands.MinimizeWindow(this);
+        }
+
+        private void OnRestoreWindow(object target, ExecutedRoutedEventArgs e)
+        {
+            SystemCommands.RestoreWindow(this);
+        }
+
+        // These properties hold the parameter settings read from older configuration file (if one exists).
+        private string Po10001 { get; set; }
+        private string Po10002 { get; set; }
+        private string Po10003 { get; set; }
+        private string Po10004 { get; set; }
+        private string Po10005 { get; set; }
+        private string Po10006 { get; set; }
+        private string Po20001 { get; set; }
+        private string Po20002 { get; set; }
+        private string Po20003 { get; set; }
+        private string Po20004 { get; set; }
+        private string Po20005 { get; set; }
+        private string Po30001 { get; set; }
+        private string Po30002 { get; set; }
+        private string Po30003 { get; set; }
+        private string Po30004 { get; set; }
+        private string Po30005 { get; set; }
+        private string Po30006 { get; set; }
+        private string Po30007 { get; set; }
+        private string Po30008 { get; set; }
+        private string Po30009 { get; set; }
+        private string Po30010 { get; set; }
+        private string Po40001 { get; set; }
+        private string Po40002 { get; set; }
+        private string Po40003 { get; set; }
+        private string Po40004 { get; set; }
+        private string Po40005 { get; set; }
+        private string Po40006 { get; set; }
+        private bool LibExists { get; set; }
+
+        #endregion
+
+        #region Event Handlers
+
+        private void Load_Click(object sender, RoutedEventArgs e)
+        {
+            if (LoadBtn == null) return;
+            var openFileDialog = new OpenFileDialog
+            {
+                Filter = "XML file (*.xml)|*.xml",
+                InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Desktop),
+                Multiselect = false
+            };
+
+            // Cancelling the dialog leaves previously loaded values and button states unchanged.
+            if (openFileDialog.ShowDialog() != true) return;
+            try
+            {
+                var fileName = openFileDialog.FileName;
+                LoadOldConfigParams(fileName);
+            }
+            catch (Exception ex)
+            {
+                // Load failures, such as malformed XML, are shown in full including the stack
+                // trace; the earlier file info text is not reset.
+                MessageBox.Show(ex.ToString(), "Error");
+            }
+        }
+
+        private void Assign_Click(object sender, RoutedEventArgs e)
+        {
+            if (PutBtn == null) return;
+            SetConfigParams();
+            ParamInfo.Text = "Done.";
+            // Apply is disabled after one run until another backup is loaded, which limits
+            // repeated appends of the library entries.
+            PutBtn.IsEnabled = false;
+        }
+
+        private void View_Click(object sender, RoutedEventArgs e)
+        {
+            if (ViewBtn == null) return;
+            var configPath = Path.Combine(
+                Path.Combine(
+                    Path.Combine(
+                        Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
+                        "Evnerix Studio"),
+                    "XSMPmax"), "XsmpMaxUserConfig.xml");
+            // View only opens the user configuration that Apply writes to, never the loaded
+            // backup.
+            if (!File.Exists(configPath)) return;
+            Process.Start("notepad.exe", configPath);
+        }
+
+        private void MainUi_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+        {
+            while (CommandBindings.Count > 0) CommandBindings.RemoveAt(0);
+        }
+
+        #endregion
+
+        #region Methods
+
+        private void SetConfigParams()
+        {
+            var configPath = Path.Combine(
+                Path.Combine(
+                    Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
+                    "Evnerix Studio"),
+                "XSMPmax");
+            var backupPath = Path.Combine(configPath, "XsmpMaxUserConfig.xml");
+            // Without an existing user configuration nothing is written, yet Assign_Click still
+            // reports "Done.".
+            if (!File.Exists(backupPath))
+                return;
+            // The target is the live user configuration file, not the backup; it is loaded,
+            // patched in place and saved back to the same path.
+            var rootUserConfigDoc = LoadOldConfigFile(backupPath);
+            var generalProps = rootUserConfigDoc?.Descendants("PropGroup")
+                .FirstOrDefault(p => p.Attribute("id")?.Value == "general");
+            if (generalProps != null)
+            {
+                // Po values are strings already, so ToString with a culture returns the same text;
+                // a null Po (group or element absent in the backup) throws here.
+                generalProps.Element("Param10001")?.SetValue(Po10001.ToString(CultureInfo.InvariantCulture));
+                generalProps.Element("Param10002")?.SetValue(Po10002.ToString(CultureInfo.InvariantCulture));
+                generalProps.Element("Param10003")?.SetValue(Po10003.ToString(CultureInfo.InvariantCulture));
+                generalProps.Element("Param10004")?.SetValue(Po10004.ToString(CultureInfo.InvariantCulture));
+                generalProps.Element("Param10005")?.SetValue(Po10005.ToString(CultureInfo.InvariantCulture));
+                generalProps.Element("Param10006")?.SetValue(Po10006.ToString(CultureInfo.InvariantCulture));
+            }
+
+            var preLibProps = rootUserConfigDoc?.Descendants("PropGroup")
+                .FirstOrDefault(p => p.Attribute("id")?.Value == "preLib");
+            if (preLibProps != null)
+            {
+                preLibProps.Element("Param20001")?.SetValue(Po20001.ToString(CultureInfo.InvariantCulture));
+                preLibProps.Element("Param20002")?.SetValue(Po20002.ToString(CultureInfo.InvariantCulture));
+                preLibProps.Element("Param20003")?.SetValue(Po20003.ToString(CultureInfo.InvariantCulture));
+                preLibProps.Element("Param20004")?.SetValue(Po20004.ToString(CultureInfo.InvariantCulture));
+                preLibProps.Element("Param20005")?.SetValue(Po20005.ToString(CultureInfo.InvariantCulture));
+            }
+
+            var usrLibProps = rootUserConfigDoc?.Descendants("PropGroup")
+                .FirstOrDefault(p => p.Attribute("id")?.Value == "usrLib");
+
+            if (usrLibProps != null)
+            {
+                usrLibProps.Element("Param30001")?.SetValue(Po30001.ToString(CultureInfo.InvariantCulture));
+                usrLibProps.Element("Param30002")?.SetValue(Po30002.ToString(CultureInfo.InvariantCulture));
+                usrLibProps.Element("Param30003")?.SetValue(Po30003.ToString(CultureInfo.InvariantCulture));
+                usrLibProps.Element("Param30004")?.SetValue(Po30004.ToString(CultureInfo.InvariantCulture));
+                usrLibProps.Element("Param30005")?.SetValue(Po30005.ToString(CultureInfo.InvariantCulture));
+                usrLibProps.Element("Param30006")?.SetValue(Po30006.ToString(CultureInfo.InvariantCulture));
+                usrLibProps.Element("Param30007")?.SetValue(Po30007.ToString(CultureInfo.InvariantCulture));
+                usrLibProps.Element("Param30008")?.SetValue(Po30008.ToString(CultureInfo.InvariantCulture));
+                usrLibProps.Element("Param30009")?.SetValue(Po30009.ToString(CultureInfo.InvariantCulture));
+                usrLibProps.Element("Param30010")?.SetValue(Po30010.ToString(CultureInfo.InvariantCulture));
+
+                // Entries are appended, not replaced, so applying twice or to a file that already
+                // holds these libraries leaves duplicate UserLibrary elements.
+                if (LibExists && _LibList != null && _LibList.Count != 0)
+                {
+                    foreach (var _entry in _LibList)
+                    {
+                        // Each entry is cloned before adding because the source elements still
+                        // belong to the backup document loaded earlier.
+                        var xentry = _entry.CloneElement();
+                        usrLibProps.Add(xentry);
+                    }
+                }
+            }
+
+            var matDefProps = rootUserConfigDoc?.Descendants("PropGroup")
+                .FirstOrDefault(p => p.Attribute("id")?.Value == "mtlLab");
+
+            if (matDefProps != null)
+            {
+                matDefProps.Element("Param40001")?.SetValue(Po40001.ToString(CultureInfo.InvariantCulture));
+                matDefProps.Element("Param40002")?.SetValue(Po40002.ToString(CultureInfo.InvariantCulture));
+                matDefProps.Element("Param40003")?.SetValue(Po40003.ToString(CultureInfo.InvariantCulture));
+                matDefProps.Element("Param40004")?.SetValue(Po40004.ToString(CultureInfo.InvariantCulture));
+                matDefProps.Element("Param40005")?.SetValue(Po40005.ToString(CultureInfo.InvariantCulture));
+                matDefProps.Element("Param40006")?.SetValue(Po40006.ToString(CultureInfo.InvariantCulture));
+            }
+
+            // Reached only when the file exists; groups or Param elements missing from the target
+            // are skipped silently, so no new elements are ever created.
+            SaveConfigFile(rootUserConfigDoc, backupPath);
+        }
+
+        /// <summary>
+        /// Saves the config file to specified path.
+        /// </summary>
+        private static void SaveConfigFile(XDocument doc, string basePath)
+        {
+            var saveSettingsPath = basePath;
+            // A null path skips saving without any error.
+            if (saveSettingsPath != null)
+                doc.Save(saveSettingsPath);
+        }
+
+        /// <summary>
+        /// Loads the user's configuration file from defined path.
+        /// </summary>
+        private static XDocument LoadOldConfigFile(string backupPath)
+        {
+            // An empty document is returned when the path is null or missing, so callers get no
+            // document root rather than null; a malformed file still throws from Load.
+            var xdoc = new XDocument();
+            if (backupPath != null && File.Exists(backupPath))
+                xdoc = XDocument.Load(backupPath);
+            return xdoc;
+        }
+
+        /// <summary>
+        /// Reads the parameter list from backup configuration file.
+        /// </summary>
+        private void LoadOldConfigParams(string dlgPath)
+        {
+            var rootUserConfigDoc = LoadOldConfigFile(dlgPath);
+
+            // LoadOldConfigFile never returns null, so this always reports success; a missing file
+            // yields an empty document and every Po value becomes null.
+            BackFileInfo.Text = rootUserConfigDoc != null
+                ? $"File loaded successfully: {Path.GetFileName(dlgPath)}"
+                : "Error!";
+            // Enabling Apply here lets SetConfigParams run on the values just read; those values
+            // stay in memory until the next load.
+            if (rootUserConfigDoc != null) ViewBtn.IsEnabled = PutBtn.IsEnabled = true;
+            var generalProps = rootUserConfigDoc?.Descendants("PropGroup")
+                .FirstOrDefault(p => p.Attribute("id")?.Value == "general");
+            Po10001 = generalProps?.Element("Param10001")?.Value;
+            Po10002 = generalProps?.Element("Param10002")?.Value;
+            Po10003 = generalProps?.Element("Param10003")?.Value;
+            Po10004 = generalProps?.Element("Param10004")?.Value;
+            Po10005 = generalProps?.Element("Param10005")?.Value;
+            Po10006 = generalProps?.Element("Param10006")?.Value;
+
+            var preLibProps = rootUserConfigDoc?.Descendants("PropGroup")
+                .FirstOrDefault(p => p.Attribute("id")?.Value == "preLib");
+            Po20001 = preLibProps?.Element("Param20001")?.Value;
+            Po20002 = preLibProps?.Element("Param20002")?.Value;
+            Po20003 = preLibProps?.Element("Param20003")?.Value;
+            Po20004 = preLibProps?.Element("Param20004")?.Value;
+            Po20005 = preLibProps?.Element("Param20005")?.Value;
+
+            var usrLibProps = rootUserConfigDoc?.Descendants("PropGroup")
+                .FirstOrDefault(p => p.Attribute("id")?.Value == "usrLib");
+            Po30001 = usrLibProps?.Element("Param30001")?.Value;
+            Po30002 = usrLibProps?.Element("Param30002")?.Value;
+            Po30003 = usrLibProps?.Element("Param30003")?.Value;
+            Po30004 = usrLibProps?.Element("Param30004")?.Value;
+            Po30005 = usrLibProps?.Element("Param30005")?.Value;
+            Po30006 = usrLibProps?.Element("Param30006")?.Value;
+            Po30007 = usrLibProps?.Element("Param30007")?.Value;
+            Po30008 = usrLibProps?.Element("Param30008")?.Value;
+            Po30009 = usrLibProps?.Element("Param30009")?.Value;
+            Po30010 = usrLibProps?.Element("Param30010")?.Value;
+            if (usrLibProps != null)
+            {
+                // LibExists and _LibList are set only when a usrLib group exists and are never
+                // cleared, so loading a second backup without one keeps the previous list.
+                LibExists = usrLibProps.Elements("UserLibrary").Any();
+                if (LibExists)
+                {
+                    // The list holds only direct UserLibrary children, in document order; nested
+                    // ones are not picked up.
+                    _LibList = usrLibProps.Elements().Where(c => c.Name == "UserLibrary").ToList();
+                }
+            }
+
+            var matDefProps = rootUserConfigDoc?.Descendants("PropGroup")
+                .FirstOrDefault(p => p.Attribute("id")?.Value == "mtlLab");
+            Po40001 = matDefProps?.Element("Param40001")?.Value;
+            Po40002 = matDefProps?.Element("Param40002")?.Value;
+            Po40003 = matDefProps?.Element("Param40003")?.Value;
+            Po40004 = matDefProps?.Element("Param40004")?.Value;
+            Po40005 = matDefProps?.Element("Param40005")?.Value;
+            Po40006 = matDefProps?.Element("Param40006")?.Value;
+        }
+
+        #endregion
+    }
+}
