@@ -126,7 +126,11 @@ namespace XSMPsettupdater
         private void Assign_Click(object sender, RoutedEventArgs e)
         {
             if (PutBtn == null) return;
-            SetConfigParams();
+            if (!SetConfigParams())
+            {
+                ParamInfo.Text = "User configuration file not found.";
+                return;
+            }
             ParamInfo.Text = "Done.";
             // Apply is disabled after one run until another backup is loaded, which limits
             // repeated appends of the library entries.
@@ -157,7 +161,7 @@ namespace XSMPsettupdater
 
         #region Methods
 
-        private void SetConfigParams()
+        private bool SetConfigParams()
         {
             var configPath = Path.Combine(
                 Path.Combine(
@@ -165,10 +169,9 @@ namespace XSMPsettupdater
                     "Evnerix Studio"),
                 "XSMPmax");
             var backupPath = Path.Combine(configPath, "XsmpMaxUserConfig.xml");
-            // Without an existing user configuration nothing is written, yet Assign_Click still
-            // reports "Done.".
+            // Without an existing user configuration nothing is written and Assign_Click reports it.
             if (!File.Exists(backupPath))
-                return;
+                return false;
             // The target is the live user configuration file, not the backup; it is loaded,
             // patched in place and saved back to the same path.
             var rootUserConfigDoc = LoadOldConfigFile(backupPath);
@@ -177,24 +180,24 @@ namespace XSMPsettupdater
             if (generalProps != null)
             {
                 // Po values are strings already, so ToString with a culture returns the same text;
-                // a null Po (group or element absent in the backup) throws here.
-                generalProps.Element("Param10001")?.SetValue(Po10001.ToString(CultureInfo.InvariantCulture));
-                generalProps.Element("Param10002")?.SetValue(Po10002.ToString(CultureInfo.InvariantCulture));
-                generalProps.Element("Param10003")?.SetValue(Po10003.ToString(CultureInfo.InvariantCulture));
-                generalProps.Element("Param10004")?.SetValue(Po10004.ToString(CultureInfo.InvariantCulture));
-                generalProps.Element("Param10005")?.SetValue(Po10005.ToString(CultureInfo.InvariantCulture));
-                generalProps.Element("Param10006")?.SetValue(Po10006.ToString(CultureInfo.InvariantCulture));
+                // a null Po (group or element absent in the backup) leaves the current value.
+                if (Po10001 != null) generalProps.Element("Param10001")?.SetValue(Po10001.ToString(CultureInfo.InvariantCulture));
+                if (Po10002 != null) generalProps.Element("Param10002")?.SetValue(Po10002.ToString(CultureInfo.InvariantCulture));
+                if (Po10003 != null) generalProps.Element("Param10003")?.SetValue(Po10003.ToString(CultureInfo.InvariantCulture));
+                if (Po10004 != null) generalProps.Element("Param10004")?.SetValue(Po10004.ToString(CultureInfo.InvariantCulture));
+                if (Po10005 != null) generalProps.Element("Param10005")?.SetValue(Po10005.ToString(CultureInfo.InvariantCulture));
+                if (Po10006 != null) generalProps.Element("Param10006")?.SetValue(Po10006.ToString(CultureInfo.InvariantCulture));
             }
 
             var preLibProps = rootUserConfigDoc?.Descendants("PropGroup")
                 .FirstOrDefault(p => p.Attribute("id")?.Value == "preLib");
             if (preLibProps != null)
             {
-                preLibProps.Element("Param20001")?.SetValue(Po20001.ToString(CultureInfo.InvariantCulture));
-                preLibProps.Element("Param20002")?.SetValue(Po20002.ToString(CultureInfo.InvariantCulture));
-                preLibProps.Element("Param20003")?.SetValue(Po20003.ToString(CultureInfo.InvariantCulture));
-                preLibProps.Element("Param20004")?.SetValue(Po20004.ToString(CultureInfo.InvariantCulture));
-                preLibProps.Element("Param20005")?.SetValue(Po20005.ToString(CultureInfo.InvariantCulture));
+                if (Po20001 != null) preLibProps.Element("Param20001")?.SetValue(Po20001.ToString(CultureInfo.InvariantCulture));
+                if (Po20002 != null) preLibProps.Element("Param20002")?.SetValue(Po20002.ToString(CultureInfo.InvariantCulture));
+                if (Po20003 != null) preLibProps.Element("Param20003")?.SetValue(Po20003.ToString(CultureInfo.InvariantCulture));
+                if (Po20004 != null) preLibProps.Element("Param20004")?.SetValue(Po20004.ToString(CultureInfo.InvariantCulture));
+                if (Po20005 != null) preLibProps.Element("Param20005")?.SetValue(Po20005.ToString(CultureInfo.InvariantCulture));
             }
 
             var usrLibProps = rootUserConfigDoc?.Descendants("PropGroup")
@@ -202,23 +205,24 @@ namespace XSMPsettupdater
 
             if (usrLibProps != null)
             {
-                usrLibProps.Element("Param30001")?.SetValue(Po30001.ToString(CultureInfo.InvariantCulture));
-                usrLibProps.Element("Param30002")?.SetValue(Po30002.ToString(CultureInfo.InvariantCulture));
-                usrLibProps.Element("Param30003")?.SetValue(Po30003.ToString(CultureInfo.InvariantCulture));
-                usrLibProps.Element("Param30004")?.SetValue(Po30004.ToString(CultureInfo.InvariantCulture));
-                usrLibProps.Element("Param30005")?.SetValue(Po30005.ToString(CultureInfo.InvariantCulture));
-                usrLibProps.Element("Param30006")?.SetValue(Po30006.ToString(CultureInfo.InvariantCulture));
-                usrLibProps.Element("Param30007")?.SetValue(Po30007.ToString(CultureInfo.InvariantCulture));
-                usrLibProps.Element("Param30008")?.SetValue(Po30008.ToString(CultureInfo.InvariantCulture));
-                usrLibProps.Element("Param30009")?.SetValue(Po30009.ToString(CultureInfo.InvariantCulture));
-                usrLibProps.Element("Param30010")?.SetValue(Po30010.ToString(CultureInfo.InvariantCulture));
+                if (Po30001 != null) usrLibProps.Element("Param30001")?.SetValue(Po30001.ToString(CultureInfo.InvariantCulture));
+                if (Po30002 != null) usrLibProps.Element("Param30002")?.SetValue(Po30002.ToString(CultureInfo.InvariantCulture));
+                if (Po30003 != null) usrLibProps.Element("Param30003")?.SetValue(Po30003.ToString(CultureInfo.InvariantCulture));
+                if (Po30004 != null) usrLibProps.Element("Param30004")?.SetValue(Po30004.ToString(CultureInfo.InvariantCulture));
+                if (Po30005 != null) usrLibProps.Element("Param30005")?.SetValue(Po30005.ToString(CultureInfo.InvariantCulture));
+                if (Po30006 != null) usrLibProps.Element("Param30006")?.SetValue(Po30006.ToString(CultureInfo.InvariantCulture));
+                if (Po30007 != null) usrLibProps.Element("Param30007")?.SetValue(Po30007.ToString(CultureInfo.InvariantCulture));
+                if (Po30008 != null) usrLibProps.Element("Param30008")?.SetValue(Po30008.ToString(CultureInfo.InvariantCulture));
+                if (Po30009 != null) usrLibProps.Element("Param30009")?.SetValue(Po30009.ToString(CultureInfo.InvariantCulture));
+                if (Po30010 != null) usrLibProps.Element("Param30010")?.SetValue(Po30010.ToString(CultureInfo.InvariantCulture));
 
-                // Entries are appended, not replaced, so applying twice or to a file that already
-                // holds these libraries leaves duplicate UserLibrary elements.
+                // Entries are appended, not replaced; an entry equal to one the file already
+                // holds is skipped, so applying again leaves no duplicate UserLibrary elements.
                 if (LibExists && _LibList != null && _LibList.Count != 0)
                 {
                     foreach (var _entry in _LibList)
                     {
+                        if (usrLibProps.Elements("UserLibrary").Any(l => XNode.DeepEquals(l, _entry))) continue;
                         // Each entry is cloned before adding because the source elements still
                         // belong to the backup document loaded earlier.
                         var xentry = _entry.CloneElement();
@@ -232,17 +236,18 @@ namespace XSMPsettupdater
 
             if (matDefProps != null)
             {
-                matDefProps.Element("Param40001")?.SetValue(Po40001.ToString(CultureInfo.InvariantCulture));
-                matDefProps.Element("Param40002")?.SetValue(Po40002.ToString(CultureInfo.InvariantCulture));
-                matDefProps.Element("Param40003")?.SetValue(Po40003.ToString(CultureInfo.InvariantCulture));
-                matDefProps.Element("Param40004")?.SetValue(Po40004.ToString(CultureInfo.InvariantCulture));
-                matDefProps.Element("Param40005")?.SetValue(Po40005.ToString(CultureInfo.InvariantCulture));
-                matDefProps.Element("Param40006")?.SetValue(Po40006.ToString(CultureInfo.InvariantCulture));
+                if (Po40001 != null) matDefProps.Element("Param40001")?.SetValue(Po40001.ToString(CultureInfo.InvariantCulture));
+                if (Po40002 != null) matDefProps.Element("Param40002")?.SetValue(Po40002.ToString(CultureInfo.InvariantCulture));
+                if (Po40003 != null) matDefProps.Element("Param40003")?.SetValue(Po40003.ToString(CultureInfo.InvariantCulture));
+                if (Po40004 != null) matDefProps.Element("Param40004")?.SetValue(Po40004.ToString(CultureInfo.InvariantCulture));
+                if (Po40005 != null) matDefProps.Element("Param40005")?.SetValue(Po40005.ToString(CultureInfo.InvariantCulture));
+                if (Po40006 != null) matDefProps.Element("Param40006")?.SetValue(Po40006.ToString(CultureInfo.InvariantCulture));
             }
 
             // Reached only when the file exists; groups or Param elements missing from the target
             // are skipped silently, so no new elements are ever created.
             SaveConfigFile(rootUserConfigDoc, backupPath);
+            return true;
         }
 
         /// <summary>
@@ -313,10 +318,11 @@ namespace XSMPsettupdater
             Po30008 = usrLibProps?.Element("Param30008")?.Value;
             Po30009 = usrLibProps?.Element("Param30009")?.Value;
             Po30010 = usrLibProps?.Element("Param30010")?.Value;
+            LibExists = false;
             if (usrLibProps != null)
             {
-                // LibExists and _LibList are set only when a usrLib group exists and are never
-                // cleared, so loading a second backup without one keeps the previous list.
+                // LibExists is cleared on each load, so a backup without a usrLib group appends
+                // no list left from an earlier backup.
                 LibExists = usrLibProps.Elements("UserLibrary").Any();
                 if (LibExists)
                 {
