@@ -4,7 +4,6 @@ using System.Xml.Linq;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using Microsoft.Win32;
@@ -179,25 +178,24 @@ namespace XSMPsettupdater
                 .FirstOrDefault(p => p.Attribute("id")?.Value == "general");
             if (generalProps != null)
             {
-                // Po values are strings already, so ToString with a culture returns the same text;
-                // a null Po (group or element absent in the backup) leaves the current value.
-                if (Po10001 != null) generalProps.Element("Param10001")?.SetValue(Po10001.ToString(CultureInfo.InvariantCulture));
-                if (Po10002 != null) generalProps.Element("Param10002")?.SetValue(Po10002.ToString(CultureInfo.InvariantCulture));
-                if (Po10003 != null) generalProps.Element("Param10003")?.SetValue(Po10003.ToString(CultureInfo.InvariantCulture));
-                if (Po10004 != null) generalProps.Element("Param10004")?.SetValue(Po10004.ToString(CultureInfo.InvariantCulture));
-                if (Po10005 != null) generalProps.Element("Param10005")?.SetValue(Po10005.ToString(CultureInfo.InvariantCulture));
-                if (Po10006 != null) generalProps.Element("Param10006")?.SetValue(Po10006.ToString(CultureInfo.InvariantCulture));
+                // A null Po (group or element absent in the backup) leaves the current value.
+                if (Po10001 != null) generalProps.Element("Param10001")?.SetValue(Po10001);
+                if (Po10002 != null) generalProps.Element("Param10002")?.SetValue(Po10002);
+                if (Po10003 != null) generalProps.Element("Param10003")?.SetValue(Po10003);
+                if (Po10004 != null) generalProps.Element("Param10004")?.SetValue(Po10004);
+                if (Po10005 != null) generalProps.Element("Param10005")?.SetValue(Po10005);
+                if (Po10006 != null) generalProps.Element("Param10006")?.SetValue(Po10006);
             }
 
             var preLibProps = rootUserConfigDoc?.Descendants("PropGroup")
                 .FirstOrDefault(p => p.Attribute("id")?.Value == "preLib");
             if (preLibProps != null)
             {
-                if (Po20001 != null) preLibProps.Element("Param20001")?.SetValue(Po20001.ToString(CultureInfo.InvariantCulture));
-                if (Po20002 != null) preLibProps.Element("Param20002")?.SetValue(Po20002.ToString(CultureInfo.InvariantCulture));
-                if (Po20003 != null) preLibProps.Element("Param20003")?.SetValue(Po20003.ToString(CultureInfo.InvariantCulture));
-                if (Po20004 != null) preLibProps.Element("Param20004")?.SetValue(Po20004.ToString(CultureInfo.InvariantCulture));
-                if (Po20005 != null) preLibProps.Element("Param20005")?.SetValue(Po20005.ToString(CultureInfo.InvariantCulture));
+                if (Po20001 != null) preLibProps.Element("Param20001")?.SetValue(Po20001);
+                if (Po20002 != null) preLibProps.Element("Param20002")?.SetValue(Po20002);
+                if (Po20003 != null) preLibProps.Element("Param20003")?.SetValue(Po20003);
+                if (Po20004 != null) preLibProps.Element("Param20004")?.SetValue(Po20004);
+                if (Po20005 != null) preLibProps.Element("Param20005")?.SetValue(Po20005);
             }
 
             var usrLibProps = rootUserConfigDoc?.Descendants("PropGroup")
@@ -205,16 +203,16 @@ namespace XSMPsettupdater
 
             if (usrLibProps != null)
             {
-                if (Po30001 != null) usrLibProps.Element("Param30001")?.SetValue(Po30001.ToString(CultureInfo.InvariantCulture));
-                if (Po30002 != null) usrLibProps.Element("Param30002")?.SetValue(Po30002.ToString(CultureInfo.InvariantCulture));
-                if (Po30003 != null) usrLibProps.Element("Param30003")?.SetValue(Po30003.ToString(CultureInfo.InvariantCulture));
-                if (Po30004 != null) usrLibProps.Element("Param30004")?.SetValue(Po30004.ToString(CultureInfo.InvariantCulture));
-                if (Po30005 != null) usrLibProps.Element("Param30005")?.SetValue(Po30005.ToString(CultureInfo.InvariantCulture));
-                if (Po30006 != null) usrLibProps.Element("Param30006")?.SetValue(Po30006.ToString(CultureInfo.InvariantCulture));
-                if (Po30007 != null) usrLibProps.Element("Param30007")?.SetValue(Po30007.ToString(CultureInfo.InvariantCulture));
-                if (Po30008 != null) usrLibProps.Element("Param30008")?.SetValue(Po30008.ToString(CultureInfo.InvariantCulture));
-                if (Po30009 != null) usrLibProps.Element("Param30009")?.SetValue(Po30009.ToString(CultureInfo.InvariantCulture));
-                if (Po30010 != null) usrLibProps.Element("Param30010")?.SetValue(Po30010.ToString(CultureInfo.InvariantCulture));
+                if (Po30001 != null) usrLibProps.Element("Param30001")?.SetValue(Po30001);
+                if (Po30002 != null) usrLibProps.Element("Param30002")?.SetValue(Po30002);
+                if (Po30003 != null) usrLibProps.Element("Param30003")?.SetValue(Po30003);
+                if (Po30004 != null) usrLibProps.Element("Param30004")?.SetValue(Po30004);
+                if (Po30005 != null) usrLibProps.Element("Param30005")?.SetValue(Po30005);
+                if (Po30006 != null) usrLibProps.Element("Param30006")?.SetValue(Po30006);
+                if (Po30007 != null) usrLibProps.Element("Param30007")?.SetValue(Po30007);
+                if (Po30008 != null) usrLibProps.Element("Param30008")?.SetValue(Po30008);
+                if (Po30009 != null) usrLibProps.Element("Param30009")?.SetValue(Po30009);
+                if (Po30010 != null) usrLibProps.Element("Param30010")?.SetValue(Po30010);
 
                 // Entries are appended, not replaced; an entry equal to one the file already
                 // holds is skipped, so applying again leaves no duplicate UserLibrary elements.
@@ -236,12 +234,12 @@ namespace XSMPsettupdater
 
             if (matDefProps != null)
             {
-                if (Po40001 != null) matDefProps.Element("Param40001")?.SetValue(Po40001.ToString(CultureInfo.InvariantCulture));
-                if (Po40002 != null) matDefProps.Element("Param40002")?.SetValue(Po40002.ToString(CultureInfo.InvariantCulture));
-                if (Po40003 != null) matDefProps.Element("Param40003")?.SetValue(Po40003.ToString(CultureInfo.InvariantCulture));
-                if (Po40004 != null) matDefProps.Element("Param40004")?.SetValue(Po40004.ToString(CultureInfo.InvariantCulture));
-                if (Po40005 != null) matDefProps.Element("Param40005")?.SetValue(Po40005.ToString(CultureInfo.InvariantCulture));
-                if (Po40006 != null) matDefProps.Element("Param40006")?.SetValue(Po40006.ToString(CultureInfo.InvariantCulture));
+                if (Po40001 != null) matDefProps.Element("Param40001")?.SetValue(Po40001);
+                if (Po40002 != null) matDefProps.Element("Param40002")?.SetValue(Po40002);
+                if (Po40003 != null) matDefProps.Element("Param40003")?.SetValue(Po40003);
+                if (Po40004 != null) matDefProps.Element("Param40004")?.SetValue(Po40004);
+                if (Po40005 != null) matDefProps.Element("Param40005")?.SetValue(Po40005);
+                if (Po40006 != null) matDefProps.Element("Param40006")?.SetValue(Po40006);
             }
 
             // Reached only when the file exists; groups or Param elements missing from the target
