@@ -162,18 +162,18 @@ namespace XSMPsettupdater
 
         private bool SetConfigParams()
         {
-            var configPath = Path.Combine(
+            var configDir = Path.Combine(
                 Path.Combine(
                     Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
                     "Evnerix Studio"),
                 "XSMPmax");
-            var backupPath = Path.Combine(configPath, "XsmpMaxUserConfig.xml");
+            var configPath = Path.Combine(configDir, "XsmpMaxUserConfig.xml");
             // Without an existing user configuration nothing is written and Assign_Click reports it.
-            if (!File.Exists(backupPath))
+            if (!File.Exists(configPath))
                 return false;
             // The target is the live user configuration file, not the backup; it is loaded,
             // patched in place and saved back to the same path.
-            var rootUserConfigDoc = LoadOldConfigFile(backupPath);
+            var rootUserConfigDoc = LoadConfigFile(configPath);
             var generalProps = rootUserConfigDoc?.Descendants("PropGroup")
                 .FirstOrDefault(p => p.Attribute("id")?.Value == "general");
             if (generalProps != null)
@@ -244,16 +244,16 @@ namespace XSMPsettupdater
 
             // Reached only when the file exists; groups or Param elements missing from the target
             // are skipped silently, so no new elements are ever created.
-            SaveConfigFile(rootUserConfigDoc, backupPath);
+            SaveConfigFile(rootUserConfigDoc, configPath);
             return true;
         }
 
         /// <summary>
         /// Saves the config file to specified path.
         /// </summary>
-        private static void SaveConfigFile(XDocument doc, string basePath)
+        private static void SaveConfigFile(XDocument doc, string filePath)
         {
-            var saveSettingsPath = basePath;
+            var saveSettingsPath = filePath;
             // A null path skips saving without any error.
             if (saveSettingsPath != null)
                 doc.Save(saveSettingsPath);
@@ -262,13 +262,13 @@ namespace XSMPsettupdater
         /// <summary>
         /// Loads the user's configuration file from defined path.
         /// </summary>
-        private static XDocument LoadOldConfigFile(string backupPath)
+        private static XDocument LoadConfigFile(string filePath)
         {
             // An empty document is returned when the path is null or missing, so callers get no
             // document root rather than null; a malformed file still throws from Load.
             var xdoc = new XDocument();
-            if (backupPath != null && File.Exists(backupPath))
-                xdoc = XDocument.Load(backupPath);
+            if (filePath != null && File.Exists(filePath))
+                xdoc = XDocument.Load(filePath);
             return xdoc;
         }
 
@@ -277,9 +277,9 @@ namespace XSMPsettupdater
         /// </summary>
         private void LoadOldConfigParams(string dlgPath)
         {
-            var rootUserConfigDoc = LoadOldConfigFile(dlgPath);
+            var rootUserConfigDoc = LoadConfigFile(dlgPath);
 
-            // LoadOldConfigFile never returns null, so this always reports success; a missing file
+            // LoadConfigFile never returns null, so this always reports success; a missing file
             // yields an empty document and every Po value becomes null.
             BackFileInfo.Text = rootUserConfigDoc != null
                 ? $"File loaded successfully: {Path.GetFileName(dlgPath)}"
