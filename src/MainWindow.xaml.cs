@@ -253,10 +253,9 @@ namespace XSMPsettupdater
         /// </summary>
         private static void SaveConfigFile(XDocument doc, string filePath)
         {
-            var saveSettingsPath = filePath;
             // A null path skips saving without any error.
-            if (saveSettingsPath != null)
-                doc.Save(saveSettingsPath);
+            if (filePath != null)
+                doc.Save(filePath);
         }
 
         /// <summary>
